@@ -1,8 +1,8 @@
 /*
  * Loads the saved settings into a static field that other code reads, then applies every Harmony
- * patch in the assembly, and draws the settings panel. The panel copies each flag into a local,
- * lets the checkbox edit it by reference, and writes it back. Normalize runs before and after the
- * edits, so the stored values pass through it whichever flags change.
+ * patch in the assembly, and draws the settings panel, where each checkbox edits its flag by
+ * reference. Normalize runs before and after the edits, so the stored values pass through it
+ * whichever flags change.
  */
 using HarmonyLib;
 using UnityEngine;
@@ -42,21 +42,10 @@ namespace AlienStatueSupport
             listing.Label("AlienStatueSupport_SettingsHint".Translate());
             listing.Gap();
 
-            bool showHeadgear = Settings.showHeadgear;
-            listing.CheckboxLabeled("AlienStatueSupport_ShowHeadgear".Translate(), ref showHeadgear);
-            Settings.showHeadgear = showHeadgear;
-
-            bool showApparel = Settings.showApparel;
-            listing.CheckboxLabeled("AlienStatueSupport_ShowApparel".Translate(), ref showApparel);
-            Settings.showApparel = showApparel;
-
-            bool materialTint = Settings.materialTint;
-            listing.CheckboxLabeled("AlienStatueSupport_MaterialTint".Translate(), ref materialTint);
-            Settings.materialTint = materialTint;
-
-            bool debugLogging = Settings.debugLogging;
-            listing.CheckboxLabeled("AlienStatueSupport_DebugLogging".Translate(), ref debugLogging);
-            Settings.debugLogging = debugLogging;
+            listing.CheckboxLabeled("AlienStatueSupport_ShowHeadgear".Translate(), ref Settings.showHeadgear);
+            listing.CheckboxLabeled("AlienStatueSupport_ShowApparel".Translate(), ref Settings.showApparel);
+            listing.CheckboxLabeled("AlienStatueSupport_MaterialTint".Translate(), ref Settings.materialTint);
+            listing.CheckboxLabeled("AlienStatueSupport_DebugLogging".Translate(), ref Settings.debugLogging);
 
             Settings.Normalize();
             listing.End();
