@@ -147,8 +147,7 @@ namespace AlienStatueSupport
                 return fallback;
             }
 
-            object value = field.GetValue(target);
-            return value is int intValue ? intValue : fallback;
+            return field.GetValue(target) is int intValue ? intValue : fallback;
         }
 
         /// <summary>
@@ -182,8 +181,7 @@ namespace AlienStatueSupport
 
             for (int i = 0; i < list.Count; i++)
             {
-                object value = list[i];
-                if (value is int intValue)
+                if (list[i] is int intValue)
                 {
                     snapshot.harAddonVariants.Add(intValue);
                 }

@@ -79,9 +79,8 @@ namespace AlienStatueSupport
             {
                 // Copying into a loop-local variable gives each delegate its own pawn.
                 Pawn pawn = subjects[i];
-                string label = SubjectLabel(pawn);
                 options.Add(new FloatMenuOption(
-                    label,
+                    SubjectLabel(pawn),
                     delegate { ApplySubject(statue, pawn); },
                     pawn,
                     Color.white));

@@ -48,8 +48,7 @@ namespace AlienStatueSupport
                 // Order matters: the def must be swapped before InitializeComps, which builds
                 // comps from the current def, and before the dynamic components, which depend on
                 // the race.
-                bool defChanged = fakePawn.def != raceDef;
-                if (defChanged)
+                if (fakePawn.def != raceDef)
                 {
                     fakePawn.def = raceDef;
                     fakePawn.kindDef = ResolveKindDef(snapshot.pawnKindDefName, raceDef);

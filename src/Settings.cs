@@ -219,8 +219,7 @@ namespace AlienStatueSupport
             if (apparel != null)
             {
                 defName = apparel.def?.defName;
-                ThingStyleDef styleDef = apparel.StyleDef;
-                styleDefName = styleDef?.defName;
+                styleDefName = apparel.StyleDef?.defName;
             }
         }
 
