@@ -1,11 +1,6 @@
 /*
  * Defines the dictionary key that stores and finds statue snapshots.
  */
-using HarmonyLib;
-using RimWorld;
-using UnityEngine;
-using Verse;
-
 namespace AlienStatueSupport
 {
     public static class AlienStatueConstants
